@@ -87,7 +87,7 @@ namespace Termo
             if (que == 5) { if (Torneo.ResponderDe(j, primera, mensaje)) Revisar(); return; }
             // Pensando stops a second word check from starting while the judge is still answering
             // for this player.
-            if (que == 2 && Torneo.Fase == Fase.Pistas && !Torneo.YaEligio(j) && !yo.Pensando)
+            if (que == 2 && Torneo.Fase == Fase.Sobres && !Torneo.YaEligio(j) && !yo.Pensando)
             {
                 // The reply may arrive after the phase or round has moved on, so the round is kept
                 // here and checked again inside the callback.
@@ -96,7 +96,7 @@ namespace Termo
                 Torneo.RevisarOculta(dic, juez, primera, (palabra, motivo) =>
                 {
                     yo.Pensando = false;
-                    if (Torneo.Fase != Fase.Pistas || Torneo.Ronda != ronda || Torneo.YaEligio(j)) return;
+                    if (Torneo.Fase != Fase.Sobres || Torneo.Ronda != ronda || Torneo.YaEligio(j)) return;
                     // A word this player already used is turned down even when the judge accepts
                     // it.
                     if (motivo == 0 && j.Usadas.Contains(palabra)) motivo = Motivos.OcultaUsada;
@@ -213,12 +213,12 @@ namespace Termo
             {
                 m.Add(invitados[t.Jugadores.IndexOf(j)].A); m.Add(invitados[t.Jugadores.IndexOf(j)].B);
                 m.Add(j.Puntos); m.Add(j.Piezas); m.Add(j.Ausente ? 1 : 0);
-                m.Add(t.Fase == Fase.Pistas && t.YaEligio(j) ? 1 : 0);
+                m.Add(t.Fase == Fase.Sobres && t.YaEligio(j) ? 1 : 0);
                 m.Add(t.Fase == Fase.Adivinanza && t.YaEntrego(j) ? 1 : 0);
                 m.Add(j.Lugar);
             }
             foreach (var j in t.Orden) m.Add(j.Numero);
-            bool jugando = t.Fase != Fase.Pistas && t.Fase != Fase.Final;
+            bool jugando = t.Fase != Fase.Sobres && t.Fase != Fase.Final;
             m.Add(t.Intentos);
             // This bit order must match VistaPartida.Leer.
             m.Add((t.Cruzo ? 1 : 0) | (t.SeAcaboElTiempo ? 2 : 0) | (t.Adivinada ? 4 : 0) | (t.TurnoTerminado ? 8 : 0) | (t.HuboEmpate ? 16 : 0));

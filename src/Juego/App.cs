@@ -1376,7 +1376,7 @@ namespace Termo.Juego
 
             // Each phase maps to a screen tag; any phase not listed falls through to l_final.
             string pantalla =
-                v.Fase == Fase.Cuenta ? "l_sobre" :
+                v.Fase == Fase.Sobres ? "l_sobre" :
                 v.Fase == Fase.Pistas ? "l_pistas" :
                 v.Fase == Fase.PistasCerradas ? "l_cierre" :
                 v.Fase == Fase.Adivinanza ? "l_adivina" :
@@ -1407,7 +1407,7 @@ namespace Termo.Juego
             var p = Nueva(pantalla);
             alEscape = PreguntarSalirSala;
 
-            if (v.Fase == Fase.Cuenta) LineaSobre(p);
+            if (v.Fase == Fase.Sobres) LineaSobre(p);
             else if (v.Fase == Fase.Pistas) LineaPistas(p);
             else if (v.Fase == Fase.PistasCerradas) LineaCierre(p);
             else if (v.Fase == Fase.Adivinanza) LineaAdivina(p);
@@ -2035,11 +2035,11 @@ namespace Termo.Juego
                         porEnfocar = campos["oculta"];
                         return;
                     }
-                    // After the word is accepted the phase decides what follows: still Cuenta
+                    // After the word is accepted the phase decides what follows: still Sobres
                     // means another player must pick, so the computer is handed on; otherwise
                     // clues start with the creator.
                     turno.ElegirPalabra(yo, palabra);
-                    if (turno.Fase == Fase.Cuenta) TaparSobre();
+                    if (turno.Fase == Fase.Sobres) TaparSobre();
                     else TaparCreador();
                 });
             };
@@ -2418,11 +2418,11 @@ namespace Termo.Juego
             Boton(p, "seguir", 660, 975, 600, 90, seguir, Arte.Verde, () =>
             {
                 // Continuar advances the Torneo and the resulting phase picks the next screen:
-                // Pistas hands over to the creator, Cuenta starts word picking for a new round,
+                // Pistas hands over to the creator, Sobres starts word picking for a new round,
                 // anything else is the final standings.
                 Torneo.Continuar();
                 if (Torneo.Fase == Fase.Pistas) TaparCreador();
-                else if (Torneo.Fase == Fase.Cuenta) TaparSobre();
+                else if (Torneo.Fase == Fase.Sobres) TaparSobre();
                 else PantallaClasificacion();
             }, 40);
         }
