@@ -28,7 +28,7 @@ namespace Termo.Pruebas
             return c;
         }
 
-        public static Process Empezar(string proyecto, string casa, string argumentos)
+        private static ProcessStartInfo Como(string proyecto, string casa, string argumentos)
         {
             var i = new ProcessStartInfo("dotnet", "run --project " + proyecto + " --no-build -- " + argumentos)
             {
@@ -39,7 +39,12 @@ namespace Termo.Pruebas
             };
             i.Environment["HOME"] = casa;
             i.Environment.Remove("XDG_CONFIG_HOME");
-            var p = Process.Start(i);
+            return i;
+        }
+
+        public static Process Empezar(string proyecto, string casa, string argumentos)
+        {
+            var p = Process.Start(Como(proyecto, casa, argumentos));
             p.OutputDataReceived += (s, e) => { };
             p.ErrorDataReceived += (s, e) => { };
             p.BeginOutputReadLine();
@@ -50,16 +55,7 @@ namespace Termo.Pruebas
         /// <summary>El juego en la consola: lo tecleado entra línea a línea; devuelve lo que mostró.</summary>
         public static (int Codigo, string Salida) Juego(string casa, string argumentos, params string[] tecleado)
         {
-            var i = new ProcessStartInfo("dotnet", "run --project stubs/Arranque --no-build -- " + argumentos)
-            {
-                WorkingDirectory = Raiz,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            i.Environment["HOME"] = casa;
-            i.Environment.Remove("XDG_CONFIG_HOME");
-            using (var p = Process.Start(i))
+            using (var p = Process.Start(Como("stubs/Arranque", casa, argumentos)))
             {
                 var salida = p.StandardOutput.ReadToEndAsync();
                 var errores = p.StandardError.ReadToEndAsync();
