@@ -64,7 +64,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Escribir(message, "", LogType.Log); }
         public static void LogWarning(object message) { Escribir(message, "", LogType.Warning); }
-        public static void LogError(object message) { Escribir(message, "", LogType.Error); }
         public static void LogException(Exception exception) { Escribir(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception); }
 
         private static void Escribir(object message, string pila, LogType tipo)

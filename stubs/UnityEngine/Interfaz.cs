@@ -12,7 +12,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> oyentes = new List<UnityAction>();
         public void AddListener(UnityAction call) { oyentes.Add(call); }
-        public void RemoveAllListeners() { oyentes.Clear(); }
         public void Invoke() { foreach (UnityAction a in oyentes.ToArray()) a(); }
     }
 }

@@ -14,15 +14,11 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        public int width { get; private set; }
-        public int height { get; private set; }
         public TextureWrapMode wrapMode { get; set; }
         private Color32[] pixeles;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
             pixeles = new Color32[width * height];
         }
 

@@ -54,8 +54,6 @@ namespace UnityEngine
         public bool activeSelf { get { return activo; } }
         public bool activeInHierarchy { get { return activo && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -134,12 +132,10 @@ namespace UnityEngine
         internal readonly List<Transform> Hijos = new List<Transform>();
         private Transform padre;
 
-        public Transform parent { get { return padre; } set { SetParent(value); } }
+        public Transform parent { get { return padre; } }
         public int childCount { get { return Hijos.Count; } }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 localEulerAngles { get; set; }
-
-        public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
