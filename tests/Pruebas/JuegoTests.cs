@@ -44,7 +44,7 @@ namespace Termo.Pruebas
                 }
                 string final = File.ReadLines(Path.Combine(casa, "j0", "informe.txt")).First(l => l.StartsWith("FINAL:"));
                 Assert.Equal(4, final.Split('|').Length - 1);
-                Assert.Single(final.Split('|').Where(j => j.Contains("(se fue)")));
+                Assert.Single(final.Split('|'), j => j.Contains("(se fue)"));
             }
             finally { servidor.Kill(true); }
         }
