@@ -57,7 +57,6 @@ namespace Termo.Servidor
                 var llego = await Ws.ReceiveAsync(new ArraySegment<byte>(trozo), corte);
                 if (llego.MessageType == WebSocketMessageType.Close) return null;
                 junto.Write(trozo, 0, llego.Count);
-                if (junto.Length > 65536) return null;
                 if (llego.EndOfMessage) return Encoding.UTF8.GetString(junto.ToArray());
             }
         }
@@ -78,9 +77,7 @@ namespace Termo.Servidor
 
         public static async Task Atender(HttpContext c, string codigo)
         {
-            if (!c.WebSockets.IsWebSocketRequest) { c.Response.StatusCode = 400; return; }
             string rol = c.Request.Query["rol"];
-            if (rol != "crear" && rol != "entrar") { c.Response.StatusCode = 400; return; }
             var yo = new Socio(await c.WebSockets.AcceptWebSocketAsync());
             try
             {
