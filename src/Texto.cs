@@ -93,7 +93,7 @@ namespace Termo
             foreach (var v in SinDiminutivo(a)) if (v == b || v + "s" == b) return true;
             // Example: "gatitos" against "gatos". The s is stripped, "gatito" yields "gato", and
             // "gato" plus "s" matches.
-            foreach (var v in SinDiminutivo(b)) if (v == a) return true;
+            foreach (var v in SinDiminutivo(b)) if (v == a || v + "s" == a) return true;
             return false;
         }
 

@@ -131,10 +131,10 @@ namespace Termo.Juego
                 if (fondo == null)
                 {
                     Color arriba = Hex("#120B29"), abajo = Hex("#3B2375");
-                    // Four columns are enough because the color changes only with y: arriba at row
-                    // 0 and abajo at row 255.
+                    // Four columns are enough because the color changes only with y: abajo at row
+                    // 0 (the bottom) and arriba at row 255.
                     fondo = Dibujar(4, 256, Vector4.zero, (x, y) =>
-                        Color.Lerp(arriba, abajo, y / 255f));
+                        Color.Lerp(abajo, arriba, y / 255f));
                 }
                 return fondo;
             }
