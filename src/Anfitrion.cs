@@ -13,7 +13,7 @@ namespace Termo
         private readonly IMedidor medidor;
         private readonly Action<int, int[]> enviar;
         private readonly List<Invitado> invitados = new List<Invitado>();
-        public int Piezas = 5;
+        public int Piezas = ReglasOficiales.PiezasIniciales;
         public float Cierre { get; private set; }
         public float Pausa = 8f;
         private Fase antes;
@@ -33,7 +33,7 @@ namespace Termo
         /// Three to eight players are allowed. The lower bound is checked here and the upper one
         /// when a greeting is accepted.
         /// </summary>
-        public bool PuedeEmpezar => Torneo == null && invitados.Count >= 3;
+        public bool PuedeEmpezar => Torneo == null && invitados.Count >= ReglasOficiales.MinimoJugadores;
 
         // Recibe un mensaje de alguien. Del 900 en adelante son avisos; 1 saluda, lo demás son pedidos.
         public void Recibir(int[] m)
@@ -41,8 +41,8 @@ namespace Termo
             if (m == null || m.Length == 0) return;
             // A leave notice is handled before the filter below, which drops every other code from
             // 900 up.
-            if (m[0] == 901 && m.Length > 1) Salio(m[1]);
-            if (m[0] >= 900 || m.Length < 2) return;
+            if (m[0] == Red.Sale && m.Length > 1) Salio(m[1]);
+            if (m[0] >= Red.Entra || m.Length < 2) return;
             var quien = m[0];
             var que = m[1];
             // Only positive numbers are accepted as senders. Number 0 is the host's own entry,
@@ -51,11 +51,11 @@ namespace Termo
             var yo = invitados.Find(i => i.Numero == quien);
             // A greeting carries the version, then the two nickname parts in m[3] and m[4]. A
             // repeat greeting from a known guest, or a ninth guest, is ignored without a reply.
-            if (que == 1 && m.Length >= 5)
+            if (que == Red.Hola && m.Length >= 5)
             {
-                if (m[2] != Red.Version(dic)) { enviar(quien, new[] { 11, 4 }); return; }
-                if (Torneo != null) { enviar(quien, new[] { 11, 5 }); return; }
-                if (yo == null && invitados.Count < 8)
+                if (m[2] != Red.Version(dic)) { enviar(quien, new[] { Red.Aviso, Red.OtraVersion }); return; }
+                if (Torneo != null) { enviar(quien, new[] { Red.Aviso, Red.YaEmpezo }); return; }
+                if (yo == null && invitados.Count < ReglasOficiales.MaximoJugadores)
                 {
                     invitados.Add(new Invitado { Numero = quien, A = m[3], B = m[4] });
                     Difundir();
@@ -79,15 +79,15 @@ namespace Termo
             try
             {
                 int h = desde;
-                if (que != 4) primera = Red.Leer(m, ref h);
-                if (que == 5) mensaje = Red.Leer(m, ref h);
+                if (que != Red.Comprar) primera = Red.Leer(m, ref h);
+                if (que == Red.Responder) mensaje = Red.Leer(m, ref h);
             }
             catch (IndexOutOfRangeException) { return; }
-            if (que == 4) { if (Torneo.ComprarSegundaDe(j)) Revisar(); return; }
-            if (que == 5) { if (Torneo.ResponderDe(j, primera, mensaje)) Revisar(); return; }
+            if (que == Red.Comprar) { if (Torneo.ComprarSegundaDe(j)) Revisar(); return; }
+            if (que == Red.Responder) { if (Torneo.ResponderDe(j, primera, mensaje)) Revisar(); return; }
             // Pensando stops a second word check from starting while the judge is still answering
             // for this player.
-            if (que == 2 && Torneo.Fase == Fase.Sobres && !Torneo.YaEligio(j) && !yo.Pensando)
+            if (que == Red.ElegirPalabra && Torneo.Fase == Fase.Sobres && !Torneo.YaEligio(j) && !yo.Pensando)
             {
                 // The reply may arrive after the phase or round has moved on, so the round is kept
                 // here and checked again inside the callback.
@@ -100,21 +100,21 @@ namespace Termo
                     // A word this player already used is turned down even when the judge accepts
                     // it.
                     if (motivo == 0 && j.Usadas.Contains(palabra)) motivo = Motivos.OcultaUsada;
-                    if (motivo != 0) { enviar(quien, new[] { 11, motivo }); return; }
+                    if (motivo != 0) { enviar(quien, new[] { Red.Aviso, motivo }); return; }
                     if (Torneo.ElegirPalabra(j, palabra)) Revisar();
                 });
                 return;
             }
             // Only the creator of the turn may give clues. A missing text goes to the judge as an
             // empty string.
-            if (que == 3 && Torneo.Fase == Fase.Pistas && Torneo.Creador == j && !yo.Pensando)
+            if (que == Red.Pista && Torneo.Fase == Fase.Pistas && Torneo.Creador == j && !yo.Pensando)
             {
                 yo.Pensando = true;
                 Torneo.PistaConJuez(juez, primera ?? "", r =>
                 {
                     yo.Pensando = false;
                     if (r.Valida) Revisar();
-                    else enviar(quien, new[] { 11, r.Motivo });
+                    else enviar(quien, new[] { Red.Aviso, r.Motivo });
                 });
             }
         }
@@ -128,7 +128,7 @@ namespace Termo
             // Guests and tournament players share one index order, and Mirada and Salio depend on
             // it.
             for (int i = 0; i < invitados.Count; i++) invitados[i].Jugador = Torneo.Jugadores[i];
-            enviar(-2, new[] { 1 });
+            enviar(Red.Control, new[] { 1 });
             Difundir();
             return true;
         }
@@ -194,7 +194,7 @@ namespace Termo
         {
             // Lobby message: code 20, the receiver's own position, the piece count, the guest
             // count, then two nickname values per guest.
-            var m = new List<int> { 20, yo, Piezas, invitados.Count };
+            var m = new List<int> { Red.Sala, yo, Piezas, invitados.Count };
             foreach (var i in invitados) { m.Add(i.A); m.Add(i.B); }
             return m.ToArray();
         }
@@ -207,7 +207,7 @@ namespace Termo
             // The sixth value is the clock rounded up, so 2.1 s shows as 3. VistaPartida.Leer
             // blanks that slot when building Huella. During closed clues it carries the host's
             // pause instead of the tournament clock.
-            var m = new List<int> { 10, (int)t.Fase, t.Ronda, t.Turno, t.Etapa,
+            var m = new List<int> { Red.Vista, (int)t.Fase, t.Ronda, t.Turno, t.Etapa,
                 (int)Math.Ceiling(t.Fase == Fase.PistasCerradas ? Cierre : t.Reloj), yo.Numero, t.Jugadores.Count };
             foreach (var j in t.Jugadores)
             {
@@ -239,11 +239,11 @@ namespace Termo
             {
                 m.Add(e.Jugador.Numero); m.Add(e.Acerto ? 1 : 0); m.Add(e.Respuestas.Length);
                 foreach (var r in e.Respuestas)
-                    if (r.Length == 0) m.Add(-1);
+                    if (r.Length == 0) m.Add(Red.SinPalabra);
                     else
                     {
                         var p = t.EsLaPalabra(r) ? t.Secreta : dic.Buscar(r);
-                        if (p == null) m.Add(-2); else Red.Poner(m, p.Nombre);
+                        if (p == null) m.Add(Red.Oculta); else Red.Poner(m, p.Nombre);
                     }
             }
             m.Add(t.Fase == Fase.Final ? t.Clasificacion.Count : 0);
@@ -315,7 +315,7 @@ namespace Termo
                 Func<Palabra> palabra = () => { var s = Red.Leer(m, ref k); return s == null ? null : new Palabra { Id = -1, Nombre = s, Clave = Texto.Normalizar(s) }; };
                 var v = new VistaPartida { Fase = (Fase)n(), Ronda = n(), Turno = n(), Etapa = n(), Reloj = n(), Yo = n() };
                 int nj = n();
-                if (nj < 1 || nj > 8) return null;
+                if (nj < 1 || nj > ReglasOficiales.MaximoJugadores) return null;
                 for (int i = 0; i < nj; i++) v.Jugadores.Add(new Otro { Nombre = Apodos.Nombre(n(), n()), Puntos = n(), Piezas = n(), Ausente = n() == 1, Eligio = n() == 1, Entrego = n() == 1, Lugar = n() });
                 for (int i = 0; i < nj; i++) v.Orden.Add(n());
                 v.Intentos = n();

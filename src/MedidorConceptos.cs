@@ -160,7 +160,7 @@ namespace Termo {
                 Palabra p = dic.Todas[i];
                 crudo[p.Id] = Parecido(p, secreta);
                 // Capped at 9499 so no ordinary word reaches the key floor of 9520.
-                puntos[p.Id] = Math.Min(9499, (int)Math.Round(Escala.Curva(crudo[p.Id], Crudo, Visto) * 100));
+                puntos[p.Id] = Math.Min(Escala.TopeLejos, (int)Math.Round(Escala.Curva(crudo[p.Id], Crudo, Visto) * 100));
             }
 
             List<Palabra> llaves = ElegirLlaves(secreta, crudo);
@@ -178,10 +178,10 @@ namespace Termo {
 
             for (int i = 0; i < n; i++) {
                 Palabra p = dic.Todas[i];
-                if (p.Familia == secreta.Familia) puntos[p.Id] = 9999;
+                if (p.Familia == secreta.Familia) puntos[p.Id] = Escala.Sinonimo;
                 else if (p.Familia != p) puntos[p.Id] = puntos[p.Familia.Id];
             }
-            puntos[secreta.Id] = 10000;
+            puntos[secreta.Id] = Escala.Exacta;
             return puntos;
         }
 

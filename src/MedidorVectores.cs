@@ -53,10 +53,10 @@ namespace Termo
                     double s = PesoTextos * Vectores.Coseno(direccion, dirZa) + PesoTextos * respaldo.Parecido(za, secreta);
                     sims.Add(new KeyValuePair<double, Palabra>(s, za));
                 }
-                else if (sal[za.Id] >= 9500)
+                else if (sal[za.Id] >= Escala.Umbral)
                 {
                     // sin vector no llega a 95
-                    sal[za.Id] = 9499;
+                    sal[za.Id] = Escala.TopeLejos;
                 }
             }
             // Highest first; equal scores fall back to Id so the order is the same on every run.
@@ -96,7 +96,7 @@ namespace Termo
                 // hundredths, so 99.9 becomes 9990.
                 int nota = (int)Math.Round(Escala.Curva(Math.Max(1, entrantes), lugar.ToArray(), visto.ToArray()) * 100);
                 // lo que no es sustantivo nunca llega a 95
-                if (!za.EsSustantivo) { nota = Math.Min(nota, 9499); }
+                if (!za.EsSustantivo) { nota = Math.Min(nota, Escala.TopeLejos); }
                 sal[za.Id] = nota;
             }
             return sal;

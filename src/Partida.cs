@@ -50,11 +50,11 @@ namespace Termo
         }
 
         /// <summary>Están desbloqueados los pasos grandes.</summary>
-        public bool Desbloqueado { get { return Mejor >= 9500; } }
+        public bool Desbloqueado { get { return Mejor >= Escala.Umbral; } }
 
         public bool PuedeProbar { get { return !Terminada; } }
 
-        public bool PuedeArriesgar { get { return !Terminada && Desbloqueado && Fichas >= 3; } }
+        public bool PuedeArriesgar { get { return !Terminada && Desbloqueado && Fichas >= Reglas.CostoFallarArriesgo; } }
 
         private Registro Anotar(Palabra p, Tipo tipo)
         {
@@ -95,7 +95,7 @@ namespace Termo
             if (!Desbloqueado) return Respuesta.No("", 0);
             if (!PuedeArriesgar)
             {
-                return Respuesta.No("Para arriesgar necesitas " + 3 + " fichas.", 0);
+                return Respuesta.No("Para arriesgar necesitas " + Reglas.CostoFallarArriesgo + " fichas.", 0);
             }
 
             Palabra p = Tablero.Revisar(Diccionario, Historial, escrito, out Respuesta no);
@@ -105,12 +105,12 @@ namespace Termo
             Registro r = Anotar(p, Tipo.Arriesgo);
 
             if (p == Secreta) Ganar(true);
-            else Fichas -= 3;
+            else Fichas -= Reglas.CostoFallarArriesgo;
 
             string mensaje = Terminada
                 ? Final()
                 : "¡Fallaste! No es «" + p.Nombre + "» (" + Escala.Texto(r.Puntaje) + "). Pierdes "
-                    + 3 + " fichas.";
+                    + Reglas.CostoFallarArriesgo + " fichas.";
             return new Respuesta { Valida = true, Registro = r, Mensaje = mensaje };
         }
 
@@ -137,7 +137,7 @@ namespace Termo
         public Respuesta PistaLetras()
         {
             if (dioLetras) return Respuesta.No("", 0);
-            Respuesta no = Cobrar(1);
+            Respuesta no = Cobrar(Reglas.CostoLetras);
             if (no != null) return no;
             dioLetras = true;
             int letras = Secreta.Nombre.Replace(" ", "").Length;
@@ -147,7 +147,7 @@ namespace Termo
         public Respuesta PistaCategoria()
         {
             if (dioCategoria) return Respuesta.No("", 0);
-            Respuesta no = Cobrar(2);
+            Respuesta no = Cobrar(Reglas.CostoCategoria);
             if (no != null) return no;
             dioCategoria = true;
             return Dato(Secreta.Categoria + ".");
@@ -156,7 +156,7 @@ namespace Termo
         public Respuesta PistaPrimeraLetra()
         {
             if (dioInicial) return Respuesta.No("", 0);
-            Respuesta no = Cobrar(3);
+            Respuesta no = Cobrar(Reglas.CostoPrimeraLetra);
             if (no != null) return no;
             dioInicial = true;
             return Dato("Empieza con la letra " + char.ToUpperInvariant(Secreta.Nombre[0]) + ".");
@@ -168,7 +168,7 @@ namespace Termo
             Palabra p = BuscarCercana();
             if (p == null) return Respuesta.No("", 0);
 
-            Respuesta no = Cobrar(2);
+            Respuesta no = Cobrar(Reglas.CostoCercana);
             if (no != null) return no;
 
             Registro r = Anotar(p, Tipo.Pista);
@@ -188,7 +188,7 @@ namespace Termo
 
             // No sirve cualquier palabra que dé muchos puntos: tiene que acercarle al jugador.
             // Y con la misma raíz que la suya solo le descubre la familia.
-            int objetivo = Mejor >= 8500 ? 9999 : Mejor + (9999 - Mejor) / 2;
+            int objetivo = Mejor >= 8500 ? Escala.Sinonimo : Mejor + (Escala.Sinonimo - Mejor) / 2;
             var mejores = new List<KeyValuePair<int, Palabra>>();
             foreach (Palabra p in Diccionario.Todas)
             {
@@ -209,7 +209,7 @@ namespace Termo
             PorArriesgo = arriesgando;
             // Menos intentos dan más puntos; cada ficha que sobra da 50.
             int buenos = Math.Max(100, 1000 - 20 * (Intentos - 1));
-            Puntos = (buenos + 50 * Fichas) * (arriesgando ? 2 : 1);
+            Puntos = (buenos + 50 * Fichas) * (arriesgando ? Reglas.MultiplicadorArriesgo : 1);
         }
 
         /// <summary>En jugador solo: se acaba el tiempo (o se rinde) y pierde.</summary>
@@ -228,8 +228,8 @@ namespace Termo
         /// <summary>Cómo le está yendo, en una sola palabra.</summary>
         public static string Temperatura(int centesimas)
         {
-            if (centesimas >= 10000) return "¡EXACTO!";
-            if (centesimas >= 9500) return "¡Hirviendo!";
+            if (centesimas >= Escala.Exacta) return "¡EXACTO!";
+            if (centesimas >= Escala.Umbral) return "¡Hirviendo!";
             if (centesimas >= 8000) return "¡Quemando!";
             if (centesimas >= 6000) return "Caliente";
             if (centesimas >= 4000) return "Tibio";

@@ -32,7 +32,7 @@ namespace Termo {
         /// -1. Leer mirrors this.
         /// </summary>
         public static void Poner(System.Collections.Generic.List<int> m, string palabra) {
-            if (palabra == null) { m.Add(-1); return; }
+            if (palabra == null) { m.Add(SinPalabra); return; }
             string bajo = palabra.ToLowerInvariant();
             if (bajo.Length > 40) bajo = bajo.Substring(0, 40);
             m.Add(bajo.Length);
@@ -48,8 +48,8 @@ namespace Termo {
         /// </summary>
         public static string Leer(int[] m, ref int k) {
             int n = m[k++];
-            if (n == -1) return null;
-            if (n == -2) return "(otra palabra)";
+            if (n == SinPalabra) return null;
+            if (n == Oculta) return "(otra palabra)";
             if (n < 0 || n > 40) throw new IndexOutOfRangeException();
             var letras = new char[n];
             for (int i = 0; i < n; i++) {

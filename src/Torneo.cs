@@ -180,22 +180,22 @@ namespace Termo
         public static void RevisarOculta(Diccionario dic, IJuez juez, string escrito, Action<Palabra, int> listo)
         {
             string a = Texto.UnaPalabra(escrito);
-            if (a == "") { listo(null, 18); return; }
+            if (a == "") { listo(null, Motivos.Formato); return; }
 
             Palabra conocida = dic.Buscar(a);
             if (conocida != null && Array.IndexOf(ReglasOficiales.Propios, conocida.Clave) >= 0)
-            { listo(null, 13); return; }
+            { listo(null, Motivos.NoApta); return; }
             if (conocida != null && conocida.PuedeSerSecreta && !conocida.Nombre.Contains(" "))
             {
                 listo(conocida, 0);
                 return;
             }
-            if (juez == null) { listo(null, conocida == null ? 15 : 16); return; }
+            if (juez == null) { listo(null, conocida == null ? Motivos.Desconocida : Motivos.OcultaNoVale); return; }
 
             juez.Preguntar(a, null, v => {
-                if (!v.Responde) { listo(null, 19); return; }
-                if (!v.Apta) { listo(null, 13); return; }
-                if (!v.Sustantivo) { listo(null, 12); return; }
+                if (!v.Responde) { listo(null, Motivos.SinIA); return; }
+                if (!v.Apta) { listo(null, Motivos.NoApta); return; }
+                if (!v.Sustantivo) { listo(null, Motivos.NoSustantivo); return; }
                 // La forma de la IA se usa solo si es la misma palabra que la escrita.
                 string d = v.Palabra != null && Texto.Normalizar(v.Palabra) == Texto.Normalizar(a) ? v.Palabra : a;
                 Palabra nueva = dic.AgregarDeIA(d);
@@ -234,40 +234,40 @@ namespace Termo
         public static int PrevisarPista(IEnumerable<Registro> pistas, Palabra secreta, string escrito)
         {
             string a = Texto.UnaPalabra(escrito);
-            if (a == "") return 18;
-            if (Texto.EsVariante(a, secreta.Clave)) return 11;
+            if (a == "") return Motivos.Formato;
+            if (Texto.EsVariante(a, secreta.Clave)) return Motivos.Delata;
             string n = Texto.Normalizar(a);
-            foreach (Registro r in pistas) if (r.Palabra.Clave == n) return 14;
+            foreach (Registro r in pistas) if (r.Palabra.Clave == n) return Motivos.Repetida;
             return 0;
         }
 
         /// <summary>Anota una pista: si llega al «!» o se acaban los intentos, se cierran las pistas.</summary>
         public Respuesta DarPista(string escrito, Veredicto ia = null)
         {
-            if (Fase != Fase.Pistas) return Respuesta.Por(20);
-            if (Texto.EsVariante(escrito, Secreta.Clave)) return Respuesta.Por(11);   // la misma palabra no es una pista
+            if (Fase != Fase.Pistas) return Respuesta.Por(Motivos.Cerrada);
+            if (Texto.EsVariante(escrito, Secreta.Clave)) return Respuesta.Por(Motivos.Delata);   // la misma palabra no es una pista
 
             Palabra p;
             if (ia != null && ia.Responde)
             {
                 // La IA ha decidido si vale: no se comprueba en el diccionario.
-                if (!ia.Apta) return Respuesta.Por(13);
-                if (!ia.Sustantivo) return Respuesta.Por(12);
+                if (!ia.Apta) return Respuesta.Por(Motivos.NoApta);
+                if (!ia.Sustantivo) return Respuesta.Por(Motivos.NoSustantivo);
                 p = Diccionario.AgregarDeIA(Texto.UnaPalabra(escrito));
-                if (p == null) return Respuesta.Por(18);
-                foreach (Registro q in Pistas) if (q.Palabra == p) return Respuesta.Por(14);
+                if (p == null) return Respuesta.Por(Motivos.Formato);
+                foreach (Registro q in Pistas) if (q.Palabra == p) return Respuesta.Por(Motivos.Repetida);
             }
             else
             {
                 p = Tablero.Revisar(Diccionario, Pistas, escrito, out Respuesta no);
                 if (p == null) return no;
-                if (!p.EsSustantivo) return Respuesta.No("«" + p.Nombre + "» no vale: la pista tiene que ser un SUSTANTIVO.", 12);
+                if (!p.EsSustantivo) return Respuesta.No("«" + p.Nombre + "» no vale: la pista tiene que ser un SUSTANTIVO.", Motivos.NoSustantivo);
             }
-            if (p == Secreta || Texto.EsVariante(p.Clave, Secreta.Clave)) return Respuesta.Por(11);   // la misma palabra no es una pista
+            if (p == Secreta || Texto.EsVariante(p.Clave, Secreta.Clave)) return Respuesta.Por(Motivos.Delata);   // la misma palabra no es una pista
 
             // Si contestó la IA, su puntaje manda; si no, el del medidor.
             int centesimas = ia != null && ia.Responde
-                ? Math.Max(0, Math.Min(9999, ia.Puntaje))
+                ? Math.Max(0, Math.Min(Escala.Sinonimo, ia.Puntaje))
                 : Medidor.Puntaje(p, Secreta);
             Registro r = new Registro { Palabra = p, Puntaje = centesimas, Tipo = Tipo.Pista, Numero = ++contador, Etapa = Etapa };
             Tablero.Insertar(Pistas, r);
@@ -275,7 +275,7 @@ namespace Termo
             Intentos++;
 
             string mensaje = "«" + p.Nombre + "»: " + Escala.Texto(r.Puntaje);
-            if (r.Puntaje >= 9500)
+            if (r.Puntaje >= Escala.Umbral)
             {
                 Cruzo = true;
                 Fase = Fase.PistasCerradas;
@@ -290,9 +290,9 @@ namespace Termo
         /// <summary>Como <see cref="DarPista"/> pero pidiéndole el puntaje a la IA.</summary>
         public void PistaConJuez(IJuez juez, string escrito, Action<Respuesta> listo)
         {
-            if (Fase != Fase.Pistas) { listo(Respuesta.Por(20)); return; }
+            if (Fase != Fase.Pistas) { listo(Respuesta.Por(Motivos.Cerrada)); return; }
             int igual = PrevisarPista(Pistas, Secreta, escrito);
-            if (juez == null || igual == 18 && Diccionario.Buscar(escrito) != null)
+            if (juez == null || igual == Motivos.Formato && Diccionario.Buscar(escrito) != null)
             {
                 listo(DarPista(escrito));
                 return;
@@ -304,7 +304,7 @@ namespace Termo
             juez.Preguntar(Texto.UnaPalabra(escrito), Secreta.Nombre.ToLowerInvariant(), v => {
                 if (Fase != Fase.Pistas || r != Ronda || t != Turno || e != Etapa)
                 {
-                    listo(Respuesta.Por(20));
+                    listo(Respuesta.Por(Motivos.Cerrada));
                     return;
                 }
                 if (v.Responde)
@@ -313,7 +313,7 @@ namespace Termo
                     return;
                 }
                 // Sin la IA se juzga por el diccionario.
-                if (Diccionario.Buscar(escrito) == null) { listo(Respuesta.Por(19)); return; }
+                if (Diccionario.Buscar(escrito) == null) { listo(Respuesta.Por(Motivos.SinIA)); return; }
                 Respuesta s = DarPista(escrito);
                 s.SinIA = true;
                 if (s.Valida) s.Mensaje += "  (la IA no contestó: usé el diccionario)";

@@ -285,15 +285,15 @@ namespace Termo.Juego
 
             Ui.Texto(p, 0, 40, 1920, 100, "CÓMO SE JUEGA", 72, Arte.Amarillo, TextAnchor.MiddleCenter, true);
 
-            // The hint costs written on the cards (1, 2, 2, 3) also appear in BotonPista's labels
-            // and in Refrescar's chip checks; the four places must change together.
+            // The hint costs on the card are Reglas' costs, as in BotonPista's labels and
+            // Refrescar's chip checks.
             Tarjeta(p, 60, "LA META", Arte.Naranja,
                 "Hay una palabra oculta.\n\nCada palabra recibe de 0 a 100 % según qué tan cerca está por su SIGNIFICADO, no por sus letras.\n\nAzul = frío.  Rojo = caliente.\n100 % = ¡es la palabra!\n\n95 % o más = ¡hirviendo!\n\nNo importan las mayúsculas ni los acentos.");
             Tarjeta(p, 680, "JUGAR SOLO", Arte.Verde,
-                "Es para practicar. PROBAR es gratis.\n\nARRIESGAR se abre al llegar a 95 %. Si aciertas, ganas el DOBLE. Si fallas, pierdes 3 fichas.\n\nCon fichas compras pistas:\n• Letras: 1" +
-                "\n• Categoría: 2" +
-                "\n• Palabra cercana: 2" +
-                "\n• Primera letra: 3\n\nMenos intentos y más fichas = más puntos.");
+                "Es para practicar. PROBAR es gratis.\n\nARRIESGAR se abre al llegar a 95 %. Si aciertas, ganas el DOBLE. Si fallas, pierdes 3 fichas.\n\nCon fichas compras pistas:\n• Letras: " + Reglas.CostoLetras +
+                "\n• Categoría: " + Reglas.CostoCategoria +
+                "\n• Palabra cercana: " + Reglas.CostoCercana +
+                "\n• Primera letra: " + Reglas.CostoPrimeraLetra + "\n\nMenos intentos y más fichas = más puntos.");
             Tarjeta(p, 1300, "PARTIDA OFICIAL", Arte.Rojo,
                 "2 rondas. Todos son creador una vez por ronda. Cada quien escribe su palabra en la sala del crupier.\n\nPISTAS: el creador tiene 10 sustantivos y 15 minutos. Las califica una IA. Al llegar a 95 % se cortan.\n\nADIVINAR: " +
                 "5 minutos cada uno, en secreto. 1 Pieza = segunda respuesta (una por palabra).\n\nAcertar: 1 punto. Si nadie acierta, el creador gana 1, 2 y 3 en sus 3 etapas. Ronda 2: todo doble.\n\nFinal: el 1.º gana " +
@@ -602,7 +602,7 @@ namespace Termo.Juego
         /// <summary>
         /// One slot per possible player, eight being the largest count offered on the setup screen.
         /// </summary>
-        readonly string[] nombres = new string[8];
+        readonly string[] nombres = new string[ReglasOficiales.MaximoJugadores];
 
         /// <summary>
         /// The hidden word being typed, kept through screen rebuilds until the stage changes or
@@ -624,7 +624,7 @@ namespace Termo.Juego
         /// pieces within 0 to 20.
         /// </summary>
         int jugadoresElegidos = 6;
-        int piezasElegidas = 5;
+        int piezasElegidas = ReglasOficiales.PiezasIniciales;
 
         // ---------------------------------------------------------- pantalla sola
 
@@ -702,11 +702,11 @@ namespace Termo.Juego
 
             // Each label shows its cost in parentheses; the same costs are the chip thresholds
             // Refrescar checks before enabling the button.
-            BotonPista(p, "pista_letras", 430, "¿Cuántas letras?", 1, () => Partida.PistaLetras());
-            BotonPista(p, "pista_categoria", 505, "Categoría", 2,
+            BotonPista(p, "pista_letras", 430, "¿Cuántas letras?", Reglas.CostoLetras, () => Partida.PistaLetras());
+            BotonPista(p, "pista_categoria", 505, "Categoría", Reglas.CostoCategoria,
                 () => Partida.PistaCategoria());
-            BotonPista(p, "pista_cercana", 580, "Palabra cercana", 2, () => Partida.PistaCercana());
-            BotonPista(p, "pista_inicial", 655, "Primera letra", 3,
+            BotonPista(p, "pista_cercana", 580, "Palabra cercana", Reglas.CostoCercana, () => Partida.PistaCercana());
+            BotonPista(p, "pista_inicial", 655, "Primera letra", Reglas.CostoPrimeraLetra,
                 () => Partida.PistaPrimeraLetra());
 
             datos = Ui.Texto(p, 1505, 740, 350, 190, "", 28, Arte.Verde, TextAnchor.UpperLeft, true);
@@ -838,11 +838,11 @@ namespace Termo.Juego
             // Each hint needs a running game, enough chips for its cost, and not having been given
             // already; the near-word hint has no already-given check here.
             bool activa = !Partida.Terminada;
-            Activar("pista_letras", activa && !Partida.YaDioLetras && !(Partida.Fichas < 1));
-            Activar("pista_categoria", activa && !Partida.YaDioCategoria && !(Partida.Fichas < 2));
-            Activar("pista_cercana", activa && !(Partida.Fichas < 2));
+            Activar("pista_letras", activa && !Partida.YaDioLetras && Partida.Fichas >= Reglas.CostoLetras);
+            Activar("pista_categoria", activa && !Partida.YaDioCategoria && Partida.Fichas >= Reglas.CostoCategoria);
+            Activar("pista_cercana", activa && Partida.Fichas >= Reglas.CostoCercana);
             Activar("pista_inicial",
-                activa && !Partida.YaDioInicial && !(Partida.Fichas < 3));
+                activa && !Partida.YaDioInicial && Partida.Fichas >= Reglas.CostoPrimeraLetra);
         }
 
         void Activar(string nombre, bool si)
@@ -895,7 +895,7 @@ namespace Termo.Juego
                 // Cómo salió
                 string marca = r.Tipo == Tipo.Pista ? "PISTA" : r.Tipo == Tipo.Arriesgo ? "ARRIESGO" : "";
                 if (r.Etapa > 0) marca = "ETAPA " + r.Etapa;
-                if (r.Puntaje >= 9500 && r.Puntaje < 10000) marca = marca == "" ? "95+" : marca + "\n95+";
+                if (r.Puntaje >= Escala.Umbral && r.Puntaje < Escala.Exacta) marca = marca == "" ? "95+" : marca + "\n95+";
                 if (marca != "")
                     Ui.Texto(fila, 525 + barra, 0, 125, 58, marca, 21, Arte.Amarillo, TextAnchor.MiddleCenter, true);
             }
@@ -1263,13 +1263,13 @@ namespace Termo.Juego
             // Empty messages are ignored; m[0] is the message kind and the rest its data.
             if (m == null || m.Length == 0) return;
             if (Anotar)
-                Debug.Log("LLEGA " + Time.realtimeSinceStartup.ToString("0.0") + " " + (m[0] == 10
+                Debug.Log("LLEGA " + Time.realtimeSinceStartup.ToString("0.0") + " " + (m[0] == Red.Vista
                     ? "vista fase " + m[1] + " etapa " + m[4]
                     : string.Join(",", Array.ConvertAll(m, x => x.ToString()))));
 
             // On the host, every kind except the lobby (20), the view (10) and the room status
             // kinds 11, 903 and 904 is a request from a guest and goes to Anfitrion.Recibir.
-            if (Anfitrion != null && m[0] != 20 && m[0] != 10 && m[0] != 11 && m[0] != 903 && m[0] != 904)
+            if (Anfitrion != null && m[0] != Red.Sala && m[0] != Red.Vista && m[0] != Red.Aviso && m[0] != Red.Rechazado && m[0] != Red.SeFueElAnfitrion)
             {
                 Anfitrion.Recibir(m);
                 return;
@@ -1279,15 +1279,15 @@ namespace Termo.Juego
             {
                 // In reply to 902 the client sends kind 1 with Red.Version of its dictionary and
                 // its two nickname indices.
-                case 902:
-                    cable.Enviar(new[] { 1, Red.Version(Diccionario), apodoA, apodoB });
+                case Red.Bienvenido:
+                    cable.Enviar(new[] { Red.Hola, Red.Version(Diccionario), apodoA, apodoB });
                     return;
                 // 11 and 903 carry a reason in m[1], 0 if absent. Reasons below 10 return to the
                 // entry screen with Motivo's text, e.g. 2 for a full room; 10 and above are shown
                 // on the current screen and re-enable the buttons that were disabled while
                 // waiting.
-                case 11:
-                case 903:
+                case Red.Aviso:
+                case Red.Rechazado:
                     int motivo = m.Length > 1 ? m[1] : 0;
                     if (motivo < 10)
                     {
@@ -1299,12 +1299,12 @@ namespace Termo.Juego
                     Activar("confirmar", true);
                     sonidos.Error();
                     return;
-                case 904:
+                case Red.SeFueElAnfitrion:
                     LineaInicio("Quien creó la sala se fue. La partida terminó.");
                     return;
                 // A lobby message needs at least four values: kind, this client's index, pieces
                 // and player count, followed by two nickname indices per player.
-                case 20:
+                case Red.Sala:
                     if (m.Length < 4) return;
                     sala = m;
                     EnLaSala = m[3];
@@ -1312,7 +1312,7 @@ namespace Termo.Juego
                     return;
                 // A view that VistaPartida.Leer cannot read is dropped; an accepted one replaces
                 // the lobby and resets the local countdown.
-                case 10:
+                case Red.Vista:
                     var vista = VistaPartida.Leer(m);
                     if (vista != null)
                     {
@@ -1329,11 +1329,11 @@ namespace Termo.Juego
         {
             // Covers reasons 1 to 5; any other reason below 10, including 0, gives the generic
             // text.
-            if (cual == 1) return "No hay ninguna sala con ese código.";
-            if (cual == 2) return "La sala está llena (máximo 8).";
-            if (cual == 3) return "Ese código ya se usa. Crea otra sala.";
-            if (cual == 4) return "Tienen versiones distintas del juego. Descárguenlo otra vez.";
-            if (cual == 5) return "Esa partida ya empezó.";
+            if (cual == Red.NoExiste) return "No hay ninguna sala con ese código.";
+            if (cual == Red.Llena) return "La sala está llena (máximo 8).";
+            if (cual == Red.CodigoOcupado) return "Ese código ya se usa. Crea otra sala.";
+            if (cual == Red.OtraVersion) return "Tienen versiones distintas del juego. Descárguenlo otra vez.";
+            if (cual == Red.YaEmpezo) return "Esa partida ya empezó.";
             return "No se pudo entrar.";
         }
 
@@ -1473,7 +1473,7 @@ namespace Termo.Juego
                     () => Anfitrion.CambiarPiezas(Anfitrion.Piezas + 1), 48);
                 // Always shown, but enabled only when Anfitrion.PuedeEmpezar; below 3 players the
                 // label asks for more.
-                Boton(p, "empezar", 660, 835, 600, 110, son >= 3 ? "SORTEAR Y EMPEZAR" : "Faltan jugadores (mínimo 3)",
+                Boton(p, "empezar", 660, 835, 600, 110, son >= ReglasOficiales.MinimoJugadores ? "SORTEAR Y EMPEZAR" : "Faltan jugadores (mínimo 3)",
                     Arte.Verde, () => Anfitrion.Empezar(0), 42).interactable = Anfitrion.PuedeEmpezar;
             }
             else
@@ -1528,13 +1528,13 @@ namespace Termo.Juego
                 string limpia = Texto.UnaPalabra(ocultaEscrita);
                 if (limpia == "")
                 {
-                    avisoLinea.text = Motivos.Texto(18);
+                    avisoLinea.text = Motivos.Texto(Motivos.Formato);
                     sonidos.Error();
                     return;
                 }
                 avisoLinea.text = "Revisando tu palabra...";
                 Activar("confirmar", false);
-                Pedir(2, Red.ConPalabras(limpia));
+                Pedir(Red.ElegirPalabra, Red.ConPalabras(limpia));
             };
             avisoLinea = Crupier(p, v.Jugadores[v.Yo].Nombre, ColorNumero(v.Yo), v.Ronda, ideas, v.Usadas, confirmar);
             alEnter = confirmar;
@@ -1579,7 +1579,7 @@ namespace Termo.Juego
                     }
                     mensaje.text = "La IA está pensando...";
                     Activar("dar_pista", false);
-                    Pedir(3, Red.ConPalabras(Texto.UnaPalabra(campo.text)));
+                    Pedir(Red.Pista, Red.ConPalabras(Texto.UnaPalabra(campo.text)));
                     campo.text = "";
                 };
                 Boton(p, "dar_pista", 260, 885, 420, 120, "DAR PISTA", Arte.Verde, mandar, 44);
@@ -1658,7 +1658,7 @@ namespace Termo.Juego
             if (v.TieneSegunda) Campo(p, "respuesta2", 1160, 465, 620, 105, "Tu segunda respuesta...");
             else Boton(p, "comprar", 1210, 475, 520, 90,
                 v.YaCompre ? "Ya compraste tu extra\npara esta palabra" : "2ª RESPUESTA (cuesta 1 Pieza)",
-                Arte.Morado, () => { sonidos.Moneda(); Pedir(4); }, 28).interactable = v.PuedeComprar;
+                Arte.Morado, () => { sonidos.Moneda(); Pedir(Red.Comprar); }, 28).interactable = v.PuedeComprar;
             // Focus always goes to the first answer, overriding the request made by the second
             // field.
             porEnfocar = campos["respuesta1"];
@@ -1674,7 +1674,7 @@ namespace Termo.Juego
             Boton(p, "paso", 1310, 960, 320, 65, "NO SÉ (paso)", Arte.PanelClaro, () =>
             {
                 yaMande = true;
-                Pedir(5, Red.ConPalabras(new string[2]));
+                Pedir(Red.Responder, Red.ConPalabras(new string[2]));
             }, 28);
             alEnter = () => MandarRespuesta(false);
         }
@@ -1702,14 +1702,14 @@ namespace Termo.Juego
                 }
                 else if (!seAcabo)
                 {
-                    if (avisoLinea != null) avisoLinea.text = Motivos.Texto(18);
+                    if (avisoLinea != null) avisoLinea.text = Motivos.Texto(Motivos.Formato);
                     sonidos.Error();
                     return;
                 }
             }
             if (puso == 0 && !seAcabo) { sonidos.Error(); return; }
             yaMande = true;
-            Pedir(5, Red.ConPalabras(palabras[0], palabras[1]));
+            Pedir(Red.Responder, Red.ConPalabras(palabras[0], palabras[1]));
         }
 
         void LineaResultado(Transform p)
@@ -2025,7 +2025,7 @@ namespace Termo.Juego
                     pensando = false;
                     Activar("confirmar", true);
                     // Una palabra que el jugador ya usó no vale otra vez.
-                    if (motivo == 0 && yo.Usadas.Contains(palabra)) motivo = 17;
+                    if (motivo == 0 && yo.Usadas.Contains(palabra)) motivo = Motivos.OcultaUsada;
                     // Any reason is shown through Motivos.Texto, e.g. 17 for a word this player
                     // has already used, and focus returns to the field.
                     if (motivo != 0)
@@ -2413,7 +2413,7 @@ namespace Termo.Juego
             bool finPalabra = Torneo.Turno + 1 >= Torneo.Orden.Count;
             string seguir = !Torneo.TurnoTerminado ? "SIGUIENTE ETAPA"
                 : !finPalabra ? "SIGUIENTE PALABRA"
-                : Torneo.Ronda < 2 ? "A LA RONDA 2"
+                : Torneo.Ronda < ReglasOficiales.Rondas ? "A LA RONDA 2"
                 : "VER RESULTADO FINAL";
             Boton(p, "seguir", 660, 975, 600, 90, seguir, Arte.Verde, () =>
             {

@@ -78,7 +78,7 @@ namespace Termo.Juego
             foreach (var p in app.Diccionario.Secretas)
                 if (!Texto.EsVariante(p.Clave, T.Secreta.Clave)
                     && !T.Pistas.Exists(r => r.Palabra == p)
-                    && app.Medidor.Puntaje(p, T.Secreta) < 9500) return p.Nombre;
+                    && app.Medidor.Puntaje(p, T.Secreta) < Escala.Umbral) return p.Nombre;
             return "";
         }
 
