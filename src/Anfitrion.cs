@@ -297,7 +297,7 @@ namespace Termo
         /// <summary>
         /// This assumes Turno indexes Orden, which holds one entry per player.
         /// </summary>
-        public int Creador => this.Orden[this.Turno];
+        public int Creador => Orden[Turno];
 
         /// <summary>
         /// Fields are read in exactly the order Mirada writes them, starting after the leading

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Termo {
@@ -31,12 +32,12 @@ namespace Termo {
         /// Writes the length and then the char codes, lowercased and cut to 40; null is written as
         /// -1. Leer mirrors this.
         /// </summary>
-        public static void Poner(System.Collections.Generic.List<int> m, string palabra) {
+        public static void Poner(List<int> m, string palabra) {
             if (palabra == null) { m.Add(SinPalabra); return; }
             string bajo = palabra.ToLowerInvariant();
             if (bajo.Length > 40) bajo = bajo.Substring(0, 40);
             m.Add(bajo.Length);
-            foreach (char c in bajo) m.Add((int)c);
+            foreach (char c in bajo) m.Add(c);
         }
 
         public const int SinPalabra = -1;
@@ -61,7 +62,7 @@ namespace Termo {
         }
 
         public static int[] ConPalabras(params string[] palabras) {
-            var m = new System.Collections.Generic.List<int>();
+            var m = new List<int>();
             foreach (string p in palabras) Poner(m, p);
             return m.ToArray();
         }
@@ -72,7 +73,7 @@ namespace Termo {
         public const string Letras = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
         public const int LargoCodigo = 5;
 
-        public static string CodigoNuevo(System.Random azar) {
+        public static string CodigoNuevo(Random azar) {
             var s = new StringBuilder();
             for (int i = 0; i < LargoCodigo; i++) s.Append(Letras[azar.Next(Letras.Length)]);
             return s.ToString();

@@ -111,7 +111,7 @@ namespace Termo
             if (palabra == null)
             {
                 var sugerencias = dic.Sugerir(escrito, 3);
-                var cola = sugerencias.Count > 0 ? " ¿Quisiste decir: " + string.Join(", ", sugerencias.ToArray()) + "?" : " Prueba con otra.";
+                var cola = sugerencias.Count > 0 ? " ¿Quisiste decir: " + string.Join(", ", sugerencias) + "?" : " Prueba con otra.";
                 error = Respuesta.No("No conozco «" + escrito.Trim() + "»." + cola, Motivos.Desconocida);
                 error.Sugerencias = sugerencias;
                 return null;

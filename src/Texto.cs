@@ -22,7 +22,7 @@ namespace Termo
             // One leading article is allowed, so "la mesa!" gives "mesa" while "gato negro" gives
             // empty. Trailing . , ! ? are trimmed, then 2 to 24 letters are required, and accents
             // are kept.
-            int desde = partes.Length == 2 && Array.IndexOf(new[] { "el", "la", "los", "las", "un", "una", "unos", "unas" }, partes[0]) >= 0 ? 1 : 0;
+            int desde = partes.Length == 2 && Articulos.Contains(partes[0]) ? 1 : 0;
             if (partes.Length != desde + 1) return "";
             var palabra = partes[desde].TrimEnd('.', ',', '!', '?');
             if (palabra.Length < 2 || palabra.Length > LargoDePalabra) return "";

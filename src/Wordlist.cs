@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 namespace Termo {
@@ -14,19 +15,19 @@ namespace Termo {
         public Palabra Familia;
         public bool EsSustantivo = true;
         public string Categoria = "";
-        public readonly System.Collections.Generic.HashSet<int> Propias = new System.Collections.Generic.HashSet<int>();
-        public readonly System.Collections.Generic.HashSet<int> Grupo = new System.Collections.Generic.HashSet<int>();
-        public readonly System.Collections.Generic.HashSet<int> SinLlave = new System.Collections.Generic.HashSet<int>();
+        public readonly HashSet<int> Propias = new HashSet<int>();
+        public readonly HashSet<int> Grupo = new HashSet<int>();
+        public readonly HashSet<int> SinLlave = new HashSet<int>();
     }
 
     public class Diccionario {
-        public readonly System.Collections.Generic.List<Palabra> Todas = new System.Collections.Generic.List<Palabra>();
-        public readonly System.Collections.Generic.List<Palabra> Secretas = new System.Collections.Generic.List<Palabra>();
-        public readonly System.Collections.Generic.List<string> Avisos = new System.Collections.Generic.List<string>();
+        public readonly List<Palabra> Todas = new List<Palabra>();
+        public readonly List<Palabra> Secretas = new List<Palabra>();
+        public readonly List<string> Avisos = new List<string>();
 
-        private readonly System.Collections.Generic.Dictionary<string, Palabra> formas = new System.Collections.Generic.Dictionary<string, Palabra>();
+        private readonly Dictionary<string, Palabra> formas = new Dictionary<string, Palabra>();
         // Los nombres con acento no se pierden.
-        private readonly System.Collections.Generic.Dictionary<string, Palabra> conAcento = new System.Collections.Generic.Dictionary<string, Palabra>();
+        private readonly Dictionary<string, Palabra> conAcento = new Dictionary<string, Palabra>();
         /// <summary>
         /// Count after loading. Words added later have ids at or above this, and Red.Version hashes
         /// only the words below it.
@@ -40,10 +41,10 @@ namespace Termo {
         /// </summary>
         public static Diccionario Cargar(string contenido) {
             Diccionario d = new Diccionario();
-            var lineas = new System.Collections.Generic.List<Linea>();
+            var lineas = new List<Linea>();
             string categoria = "";
             string[] grupo = new string[0];
-            var noSustantivos = new System.Collections.Generic.List<string>();
+            var noSustantivos = new List<string>();
 
             foreach (string original in contenido.Split('\n')) {
                 string linea = original.Trim();
@@ -128,7 +129,7 @@ namespace Termo {
             return true;
         }
 
-        private void Etiquetar(Palabra dueña, System.Collections.Generic.HashSet<int> donde, string etiqueta) {
+        private void Etiquetar(Palabra dueña, HashSet<int> donde, string etiqueta) {
             bool noMeLlama = etiqueta.StartsWith("~");
             if (noMeLlama) etiqueta = etiqueta.Substring(1);
             string clave = Texto.Normalizar(etiqueta);
@@ -169,8 +170,8 @@ namespace Termo {
             return clave.Length < 2 ? null : Nueva(clave, nombre);
         }
 
-        private static System.Collections.Generic.List<string> Singulares(string c) {
-            var r = new System.Collections.Generic.List<string>();
+        private static List<string> Singulares(string c) {
+            var r = new List<string>();
             // "luces" yields luz, luce, luc, in that order.
             if (c.Length > 3 && c.EndsWith("ces")) r.Add(c.Substring(0, c.Length - 3) + "z");
             if (c.Length > 2 && c.EndsWith("s")) r.Add(c.Substring(0, c.Length - 1));
@@ -178,7 +179,7 @@ namespace Termo {
             return r;
         }
 
-        private static System.Collections.Generic.IEnumerable<string> Variantes(string c) {
+        private static IEnumerable<string> Variantes(string c) {
             yield return c;
             var singulares = Singulares(c);
             foreach (string s in singulares) yield return s;
@@ -187,13 +188,13 @@ namespace Termo {
                 if (s.Length > 2 && s.EndsWith("a")) yield return s.Substring(0, s.Length - 1) + "o";
         }
 
-        public System.Collections.Generic.List<string> Sugerir(string escrito, int cuantas) {
-            var salida = new System.Collections.Generic.List<string>();
+        public List<string> Sugerir(string escrito, int cuantas) {
+            var salida = new List<string>();
             string texto = Texto.Normalizar(escrito);
             if (texto.Length < 3) return salida;
             // Keys of 3..4 characters allow distance 1, longer ones 2, shorter ones nothing.
             int tolerancia = texto.Length <= 4 ? 1 : 2;
-            var mejores = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<int, Palabra>>();
+            var mejores = new List<KeyValuePair<int, Palabra>>();
             foreach (var kv in formas) {
                 if (Math.Abs(kv.Key.Length - texto.Length) > tolerancia) continue;
                 int d = Texto.Distancia(texto, kv.Key);
@@ -201,7 +202,7 @@ namespace Termo {
                 // Distance dominates (×10). The tie-breaks, +1 for non-secret and +2 for a
                 // different first letter, total at most 3, so they never outweigh one edit.
                 int score = d * 10 + (kv.Value.PuedeSerSecreta ? 0 : 1) + (kv.Key[0] == texto[0] ? 0 : 2);
-                mejores.Add(new System.Collections.Generic.KeyValuePair<int, Palabra>(score, kv.Value));
+                mejores.Add(new KeyValuePair<int, Palabra>(score, kv.Value));
             }
             mejores.Sort((a, b) => a.Key == b.Key ? string.CompareOrdinal(a.Value.Clave, b.Value.Clave) : a.Key.CompareTo(b.Key));
             foreach (var kv in mejores) {

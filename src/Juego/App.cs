@@ -833,7 +833,7 @@ namespace Termo.Juego
                 Partida.Desbloqueado ? "¡ARRIESGAR!\n(es esta)" : "BLOQUEADO\n(llega a 95 %)";
             Activar("rendirse", !Partida.Terminada);
 
-            datos.text = string.Join("\n\n", Partida.Datos.ToArray());
+            datos.text = string.Join("\n\n", Partida.Datos);
 
             // Each hint needs a running game, enough chips for its cost, and not having been given
             // already; the near-word hint has no already-given check here.
@@ -1739,7 +1739,7 @@ namespace Termo.Juego
                 {
                     Nombre = NombreLinea(e.Jugador),
                     Color = ColorNumero(e.Jugador), Acerto = e.Acerto,
-                    Escrito = string.Join("   /   ", escritas.ToArray())
+                    Escrito = string.Join("   /   ", escritas)
                 });
             }
             // Correct answers show +2 in round 2 and +1 otherwise.
@@ -2387,7 +2387,7 @@ namespace Termo.Juego
                 filas.Add(new Fila
                 {
                     Nombre = e.Jugador.Nombre, Color = ColorDe(e.Jugador), Acerto = e.Acerto,
-                    Escrito = string.Join("   /   ", escritas.ToArray())
+                    Escrito = string.Join("   /   ", escritas)
                 });
             }
             // Torneo.Multiplicador is the value shown beside each correct answer.

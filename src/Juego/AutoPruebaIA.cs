@@ -115,11 +115,11 @@ namespace Termo.Juego
 
             var dadas = app.Torneo.Pistas;
             // vino must score 5000 or more against sacacorchos.
-            Si(dadas.Count > 0 && dadas[0].Palabra.Nombre == "vino" && !(dadas[0].Puntaje < 5000), "vino queda alto para sacacorchos");
+            Si(dadas.Count > 0 && dadas[0].Palabra.Nombre == "vino" && dadas[0].Puntaje >= 5000, "vino queda alto para sacacorchos");
 
             foreach (var e in errores) informe.AppendLine("ERROR " + e);
             informe.Insert(0, "RESULTADO IA: " + mal + " mal, " + errores.Count + " errores\n\n");
-            System.IO.File.WriteAllText(archivo, informe.ToString(), System.Text.Encoding.UTF8);
+            System.IO.File.WriteAllText(archivo, informe.ToString(), Encoding.UTF8);
             // There is no watchdog here; each wait is capped at 25 s. The exit code is 0 only with
             // no MAL and no logged error.
             Application.Quit(mal == 0 && errores.Count == 0 ? 0 : 1);
