@@ -42,21 +42,21 @@ namespace Termo
             var sims = new List<KeyValuePair<double, Palabra>>();
             for (int i = 0; i < sal.Length; i++)
             {
-                Palabra za = dic.Todas[i];
+                Palabra palabra = dic.Todas[i];
                 // Words of the secret's family stay out of the ranking and keep the fallback
                 // score.
-                if (ReferenceEquals(za.Familia, secreta.Familia)) { continue; }
-                sbyte[] dirZa = vectores.De(za);
-                if (dirZa != null)
+                if (ReferenceEquals(palabra.Familia, secreta.Familia)) { continue; }
+                sbyte[] dirPalabra = vectores.De(palabra);
+                if (dirPalabra != null)
                 {
                     // Equal halves of vector cosine and fallback similarity.
-                    double s = PesoTextos * Vectores.Coseno(direccion, dirZa) + PesoTextos * respaldo.Parecido(za, secreta);
-                    sims.Add(new KeyValuePair<double, Palabra>(s, za));
+                    double s = PesoTextos * Vectores.Coseno(direccion, dirPalabra) + PesoTextos * respaldo.Parecido(palabra, secreta);
+                    sims.Add(new KeyValuePair<double, Palabra>(s, palabra));
                 }
-                else if (sal[za.Id] >= Escala.Umbral)
+                else if (sal[palabra.Id] >= Escala.Umbral)
                 {
                     // sin vector no llega a 95
-                    sal[za.Id] = Escala.TopeLejos;
+                    sal[palabra.Id] = Escala.TopeLejos;
                 }
             }
             // Highest first; equal scores fall back to Id so the order is the same on every run.
@@ -90,14 +90,14 @@ namespace Termo
             // reaches 9500.
             for (int k = 0; k < sims.Count; k++)
             {
-                Palabra za = sims[k].Value;
-                if (za.EsSustantivo && !Texto.EsVariante(za.Clave, secreta.Clave)) { entrantes++; }
+                Palabra palabra = sims[k].Value;
+                if (palabra.EsSustantivo && !Texto.EsVariante(palabra.Clave, secreta.Clave)) { entrantes++; }
                 // Words ranked before the first counted noun share place 1. Scores are kept in
                 // hundredths, so 99.9 becomes 9990.
                 int nota = (int)Math.Round(Escala.Curva(Math.Max(1, entrantes), lugar.ToArray(), visto.ToArray()) * 100);
                 // lo que no es sustantivo nunca llega a 95
-                if (!za.EsSustantivo) { nota = Math.Min(nota, Escala.TopeLejos); }
-                sal[za.Id] = nota;
+                if (!palabra.EsSustantivo) { nota = Math.Min(nota, Escala.TopeLejos); }
+                sal[palabra.Id] = nota;
             }
             return sal;
         }

@@ -996,18 +996,18 @@ namespace Termo.Juego
 
         void Final()
         {
-            bool lo = Partida.Adivinada;
-            if (lo) sonidos.Ganar(); else sonidos.Perder();
+            bool adivinada = Partida.Adivinada;
+            if (adivinada) sonidos.Ganar(); else sonidos.Perder();
             var v = Ventana(1000, 720);
             alEscape = Menu;
 
             // Confetti goes on the backdrop, in the same 1000-offset frame as the window, and the
             // window is then moved last so it draws above the confetti.
-            if (lo) Ui.Caja(v.parent, "confeti", 1000, 1000, 1920, 1080)
+            if (adivinada) Ui.Caja(v.parent, "confeti", 1000, 1000, 1920, 1080)
                 .gameObject.AddComponent<Confeti>().Armar();
             v.SetAsLastSibling();
 
-            Ui.Texto(v, 0, 30, 1000, 90, lo ? "¡EXACTO!" : "¡CASI!", 70, lo ? Arte.Verde : Arte.Amarillo,
+            Ui.Texto(v, 0, 30, 1000, 90, adivinada ? "¡EXACTO!" : "¡CASI!", 70, adivinada ? Arte.Verde : Arte.Amarillo,
                 TextAnchor.MiddleCenter, true);
             Ui.Texto(v, 0, 135, 1000, 50, "La palabra secreta era", 34, Arte.Gris, TextAnchor.MiddleCenter, false);
             Ui.Texto(v, 0, 190, 1000, 110, Partida.Secreta.Nombre.ToUpper(), 84, Arte.Blanco,

@@ -371,14 +371,14 @@ namespace Termo.Juego
                 else if (app.Pantalla == "adivina")
                 {
                     Jugador de = T.QuienAdivina;
-                    int antesII = de.Puntos;
+                    int puntosAntes = de.Puntos;
                     // Read before sending, so the points gained can be compared with this
                     // multiplier.
                     int prod = T.Multiplicador;
                     app.Escribir("respuesta1", T.Secreta.Nombre);       // la exacta, para cerrar la ronda
                     Toca("enviar");
                     if (T.Fase == Fase.Resultado)
-                        Si(de.Puntos == antesII + prod, "ronda " + T.Ronda + ": +" + prod);
+                        Si(de.Puntos == puntosAntes + prod, "ronda " + T.Ronda + ": +" + prod);
                 }
                 yield return Listo();
             }

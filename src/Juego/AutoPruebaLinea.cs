@@ -152,7 +152,7 @@ namespace Termo.Juego
             {
                 var v = app.Vista;
                 var lugares = new StringBuilder("FINAL:");
-                foreach (int i2 in v.Clasificacion) lugares.Append(" | " + v.Jugadores[i2].Lugar + " " + v.Jugadores[i2].Nombre + " " + v.Jugadores[i2].Puntos + "pts " + v.Jugadores[i2].Piezas + "pz" + (v.Jugadores[i2].Ausente ? " (se fue)" : ""));
+                foreach (int n in v.Clasificacion) lugares.Append(" | " + v.Jugadores[n].Lugar + " " + v.Jugadores[n].Nombre + " " + v.Jugadores[n].Puntos + "pts " + v.Jugadores[n].Piezas + "pz" + (v.Jugadores[n].Ausente ? " (se fue)" : ""));
                 informe.AppendLine(lugares.ToString());
                 Si(v.Clasificacion.Count == 4 && v.Jugadores.FindAll(j => j.Ausente).Count == 1, "4 jugadores y uno que se fue");
                 if (crea) yield return new WaitForSecondsRealtime(4f);

@@ -80,9 +80,9 @@ namespace Termo.Juego
 
         public void Enviar(params int[] numeros)
         {
-            var fin = new StringBuilder();
-            for (int i = 0; i < numeros.Length; i++) { if (i > 0) fin.Append(','); fin.Append(numeros[i].ToString(CultureInfo.InvariantCulture)); }
-            salen.Enqueue(fin.ToString());
+            var texto = new StringBuilder();
+            for (int i = 0; i < numeros.Length; i++) { if (i > 0) texto.Append(','); texto.Append(numeros[i].ToString(CultureInfo.InvariantCulture)); }
+            salen.Enqueue(texto.ToString());
             hay.Release();
         }
 

@@ -38,13 +38,13 @@ namespace Termo.Juego
 
         public static Veredicto Leer(string json, bool conPuntaje)
         {
-            var si = Regex.Match(json, "\"sustantivo\"\\s*:\\s*(true|false)");
+            var sustantivo = Regex.Match(json, "\"sustantivo\"\\s*:\\s*(true|false)");
             var apta = Regex.Match(json, "\"apta\"\\s*:\\s*(true|false)");
-            var qien = Regex.Match(json, "\"palabra\"\\s*:\\s*\"([^\"\\\\]{1,24})\"");
+            var forma = Regex.Match(json, "\"palabra\"\\s*:\\s*\"([^\"\\\\]{1,24})\"");
             var cuanto = Regex.Match(json, "\"puntaje\"\\s*:\\s*(\\d{1,5})");
-            if (!si.Success || !apta.Success || (conPuntaje && !cuanto.Success)) return new Veredicto();
-            return new Veredicto { Responde = true, Sustantivo = si.Groups[1].Value == "true", Apta = apta.Groups[1].Value == "true"
-                , Palabra = qien.Success ? qien.Groups[1].Value : null, Puntaje = cuanto.Success ? int.Parse(cuanto.Groups[1].Value, CultureInfo.InvariantCulture) : 0 };
+            if (!sustantivo.Success || !apta.Success || (conPuntaje && !cuanto.Success)) return new Veredicto();
+            return new Veredicto { Responde = true, Sustantivo = sustantivo.Groups[1].Value == "true", Apta = apta.Groups[1].Value == "true"
+                , Palabra = forma.Success ? forma.Groups[1].Value : null, Puntaje = cuanto.Success ? int.Parse(cuanto.Groups[1].Value, CultureInfo.InvariantCulture) : 0 };
         }
 
         public void Atender()

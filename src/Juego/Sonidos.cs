@@ -30,19 +30,19 @@ namespace Termo.Juego
         {
             if (!Encendido || bocina == null || !Application.isPlaying) return;
             int largo = (int)(44100 * cadaUna);
-            var azul = new float[largo * notas.Length];
+            var muestras = new float[largo * notas.Length];
             for (int n = 0; n < notas.Length; n++)
                 for (int i = 0; i < largo; i++)
                 {
                     float t = i / 44100f;
                     float aire = Mathf.Min(1f, i / 300f) * (1f - (float)i / largo);
                     float onda = Mathf.Sin(2 * Mathf.PI * notas[n] * t) + 0.25f * Mathf.Sin(4 * Mathf.PI * notas[n] * t);
-                    azul[n * largo + i] = onda * aire * 0.22f;
+                    muestras[n * largo + i] = onda * aire * 0.22f;
                 }
-            var clip = AudioClip.Create("tono", azul.Length, 1, 44100, false);
-            clip.SetData(azul, 0);
+            var clip = AudioClip.Create("tono", muestras.Length, 1, 44100, false);
+            clip.SetData(muestras, 0);
             bocina.PlayOneShot(clip);
-            Object.Destroy(clip, azul.Length / 44100f + 0.5f);
+            Object.Destroy(clip, muestras.Length / 44100f + 0.5f);
         }
     }
 }

@@ -95,8 +95,8 @@ namespace Termo.Juego
             else if (meta >= 70f) mueve.x = Mathf.Sin(t * 55f) * (meta - 65) * 0.14f;
             todo.anchoredPosition = sitio + mueve;
             float aplasta = Mathf.Repeat(t, 3.7f) < 0.12f ? 0.12f : 1f;
-            var dedo = new Vector3(1f, aplasta, 1f);
-            ojoI.localScale = ojoD.localScale = dedo;
+            var parpadeo = new Vector3(1f, aplasta, 1f);
+            ojoI.localScale = ojoD.localScale = parpadeo;
         }
     }
 }
