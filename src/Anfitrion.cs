@@ -42,7 +42,7 @@ namespace Termo
             // A leave notice is handled before the filter below, which drops every other code from
             // 900 up.
             if (m[0] == Red.Sale && m.Length > 1) Salio(m[1]);
-            if (m[0] >= Red.Entra || m.Length < 2) return;
+            if (m[0] >= 900 || m.Length < 2) return;
             var quien = m[0];
             var que = m[1];
             // Only positive numbers are accepted as senders. Number 0 is the host's own entry,
